@@ -1,0 +1,12 @@
+namespace Analytics
+{
+    /// <summary>
+    /// User gender.
+    /// </summary>
+    public enum UserGender
+    {
+        None,
+        Male,
+        Female
+    }
+}

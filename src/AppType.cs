@@ -1,0 +1,8 @@
+/// <summary>
+/// Selects the store and pricing build variant.
+/// </summary>
+public enum AppType
+{
+    GooglePlay_iOsFree,
+    Amazon_iOsFull
+}

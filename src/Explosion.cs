@@ -1,0 +1,47 @@
+using UnityEngine;
+
+public static class Explosion
+{
+    /// <summary>
+    /// Damage and impulse fall off linearly with squared distance: at half the radius the factor is
+    /// 1 - 0.25 = 0.75.
+    /// </summary>
+    public static void Explode(GameObject explodePrefab, Vector3 position, float radius, float maxDamage, float maxImpulse, LayerMask layerMask, bool forEnemyOnly = false)
+    {
+        Object.Instantiate(explodePrefab, position, Quaternion.identity);
+
+        var overlaps = Physics.OverlapSphere(position, radius, (int) layerMask);
+        var sqrRad = radius * radius;
+        foreach (var collider in overlaps)
+        {
+            IHitable h = null;
+            if (forEnemyOnly)
+            {
+                // With forEnemyOnly, colliders tagged Player are skipped, but only by the
+                // collider's own tag.
+                if (!collider.gameObject.CompareTag("Player"))
+                {
+                    h = collider.attachedRigidbody != null
+                        ? collider.attachedRigidbody.GetComponent<IHitable>()
+                        : collider.GetComponent<IHitable>();
+                }
+            }
+            else
+            {
+                h = collider.attachedRigidbody != null
+                    ? collider.attachedRigidbody.GetComponent<IHitable>()
+                    : collider.GetComponent<IHitable>();
+            }
+            if (h != null)
+            {
+                // Uses the hitable's pivot, which can lie outside the radius and make the factor
+                // negative.
+                var dirToTarget = (h as MonoBehaviour).transform.position - position;
+                var distance = 1f - dirToTarget.sqrMagnitude / sqrRad;
+                // Every explosion hit counts as dealt by the player.
+                h.Hit((int)(maxDamage * distance), dirToTarget.normalized * distance * maxImpulse,true);
+            }
+        }
+
+    }
+}

@@ -13,7 +13,7 @@ namespace Controllers
     /// Car that the player can drive or that AI drives along waypoints; it burns, explodes and pays
     /// a reward when destroyed.
     /// </summary>
-    public class CarController : Bot, IHitable
+    public class CarController : Bot, global::IHitable
     {
         public Transform ExitPointTransform;
         public bool IsPlayerControlling { get { return isPlayerControlling; }}
@@ -320,7 +320,7 @@ namespace Controllers
                 return;
             }
 
-            IHitable hitable = (other.attachedRigidbody != null) ? other.attachedRigidbody.GetComponent<IHitable>() : other.GetComponent<IHitable>();
+            global::IHitable hitable = (other.attachedRigidbody != null) ? other.attachedRigidbody.GetComponent<global::IHitable>() : other.GetComponent<global::IHitable>();
 
             if (hitable != null)
             {

@@ -6,7 +6,7 @@ namespace Controllers
     /// <summary>
     /// Breakable crate; mission crates can only be damaged by the player.
     /// </summary>
-    public class CrateController : Bot, IHitable
+    public class CrateController : Bot, global::IHitable
     {
         [SerializeField]
         private GameObject destructionPrefab;

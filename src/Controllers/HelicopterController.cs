@@ -8,7 +8,7 @@ namespace Controllers
     /// Attack helicopter that follows the player on the navmesh and fires from inside
     /// attackDistance.
     /// </summary>
-    public class HelicopterController : Bot, IHitable
+    public class HelicopterController : Bot, global::IHitable
     {
         private Transform playerTransform;
         private PlayerController playerController;
@@ -159,14 +159,14 @@ namespace Controllers
 
                 // Damage goes to the rigidbody's IHitable if the collider has one, otherwise to
                 // the collider's own object.
-                IHitable hit = null;
+                global::IHitable hit = null;
                 if (r.collider.attachedRigidbody != null)
                 {
-                    hit = r.collider.attachedRigidbody.GetComponent<IHitable>();
+                    hit = r.collider.attachedRigidbody.GetComponent<global::IHitable>();
                 }
                 else
                 {
-                    hit = r.collider.GetComponent<IHitable>();
+                    hit = r.collider.GetComponent<global::IHitable>();
                 }
 
                 if (hit != null)

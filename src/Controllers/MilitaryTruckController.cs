@@ -9,7 +9,7 @@ namespace Controllers
     /// Truck that drives to the player, lets its soldiers out nearby, and leaves behind a drivable
     /// truck once they are all gone.
     /// </summary>
-    public class MilitaryTruckController : Bot, IHitable
+    public class MilitaryTruckController : Bot, global::IHitable
     {
         private Transform playerTransform;
         private NavMeshAgent nav;

@@ -13,7 +13,7 @@ namespace Controllers
     /// Player avatar that switches between a walking robot, a transformation animation and a
     /// driving car, and holds health, shield and energy. Damage reaches it through IHitable.
     /// </summary>
-    public class PlayerController : MonoBehaviour, IHitable
+    public class PlayerController : MonoBehaviour, global::IHitable
 
     {
         /// <summary>
@@ -625,12 +625,12 @@ namespace Controllers
             {
                 normal = hit.normal;
                 isHit = !weapon.Fire(hit.point, true, normal);
-                IHitable hitComp;
+                global::IHitable hitComp;
 
                 if (hit.collider.attachedRigidbody != null)
-                    hitComp = hit.collider.attachedRigidbody.GetComponent<IHitable>();
+                    hitComp = hit.collider.attachedRigidbody.GetComponent<global::IHitable>();
                 else
-                    hitComp = hit.collider.GetComponent<IHitable>();
+                    hitComp = hit.collider.GetComponent<global::IHitable>();
 
                 if (hitComp != null && !isHit)
                     hitComp.Hit(shootDamage, Camera.main.transform.forward * 10f, true);
@@ -694,11 +694,11 @@ namespace Controllers
             {
                 foreach (var item in colliders)
                 {
-                    IHitable hitComp;
+                    global::IHitable hitComp;
                     if (item.attachedRigidbody != null)
-                        hitComp = item.attachedRigidbody.GetComponent<IHitable>();
+                        hitComp = item.attachedRigidbody.GetComponent<global::IHitable>();
                     else
-                        hitComp = item.GetComponent<IHitable>();
+                        hitComp = item.GetComponent<global::IHitable>();
 
                     if (hitComp == null || hitComp as PlayerController == this)
                         continue;

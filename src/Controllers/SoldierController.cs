@@ -9,7 +9,7 @@ namespace Controllers
     /// sent back to a point and hidden, and it pays out money and wanted level when the player
     /// kills it.
     /// </summary>
-    public class SoldierController : Bot, IHitable
+    public class SoldierController : Bot, global::IHitable
 
     {
         [SerializeField] protected Weapons.Weapon weapon;
@@ -93,7 +93,7 @@ namespace Controllers
                         if (Physics.Raycast(ray, out hit, weapon.Range, ~LayerMask.GetMask("Triggers", "TrafficTriggers", "PlayerCarTrigger", "Ignore Raycast")) && hit.collider.attachedRigidbody != null)
                         {
                             weapon.Fire(hit.point, true, hit.normal);
-                            hit.collider.attachedRigidbody.GetComponent<IHitable>().Hit(weapon.Damage, Vector3.zero, false);
+                            hit.collider.attachedRigidbody.GetComponent<global::IHitable>().Hit(weapon.Damage, Vector3.zero, false);
                         }
                     }
                     animator.SetBool("Attacking", true);

@@ -47,7 +47,7 @@ namespace Controllers
                             {
                                 weapon.Fire(hitInfo.point, true, hitInfo.normal);
                                 // Damage is applied here directly as well as through weapon.Fire.
-                                hitInfo.collider.attachedRigidbody.GetComponent<IHitable>().Hit(weapon.Damage,Vector3.zero,false);
+                                hitInfo.collider.attachedRigidbody.GetComponent<global::IHitable>().Hit(weapon.Damage,Vector3.zero,false);
                             }
                         }
                         animator.SetBool("Attacking", true);

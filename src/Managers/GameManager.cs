@@ -3,7 +3,7 @@ using Controllers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Weapon;
+using Weapons;
 
 namespace Managers
 {

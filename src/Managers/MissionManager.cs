@@ -173,7 +173,7 @@ namespace Managers
 
 		public void OnMissionTargetKill()
 		{
-			UiManager.Instance.ShowArrow(false);
+			UiManager.Instance.ShowArrow(false, null);
 			StartCoroutine(RewardCoroutine());
 		}
 

@@ -355,7 +355,7 @@ public class UiManager : MonoBehaviour {
     /// </summary>
     public void ShowArrow(bool show, Transform target)
     {
-        arrow.GetComponentInChildren<Arrow2D>().targetTransform = target;
+        arrow.GetComponentInChildren<Arrow2D>(true).targetTransform = target;
         arrow.SetActive(show);
     }
 }

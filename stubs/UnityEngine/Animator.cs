@@ -27,6 +27,17 @@ namespace UnityEngine
             clips[parameter] = new KeyValuePair<float, string[]>(length, events);
         }
 
+        /// <summary>Map of a clip's parameter to the bool that keeps it from playing while true.</summary>
+        private Dictionary<string, string> blockers = new Dictionary<string, string>();
+
+        /// <summary>Stand-in only: the clip doesn't play while the bool is true, as a controller's
+        /// transition condition would have it.</summary>
+        public void BlockClip(string parameter, string whileBool)
+        {
+            blockers = new Dictionary<string, string>(blockers);
+            blockers[parameter] = whileBool;
+        }
+
         /// <summary>Stand-in only: the parameter whose clip is playing, or null.</summary>
         public string PlayingClip { get { return playing; } }
 
@@ -71,7 +82,7 @@ namespace UnityEngine
 
         private void Play(string name)
         {
-            if (clips.ContainsKey(name) && isActiveAndEnabled)
+            if (clips.ContainsKey(name) && isActiveAndEnabled && !(blockers.TryGetValue(name, out var b) && GetBool(b)))
             {
                 playing = name;
                 elapsed = 0f;

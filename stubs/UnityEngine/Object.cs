@@ -244,6 +244,11 @@ namespace UnityEngine
             return components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
         }
 
+        public T[] GetComponents<T>() where T : class
+        {
+            return components.Where(c => !c.destroyed).OfType<T>().ToArray();
+        }
+
         public T GetComponentInChildren<T>(bool includeInactive = false) where T : class
         {
             return transform.GetComponentInChildren<T>(includeInactive);

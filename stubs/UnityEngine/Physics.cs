@@ -388,7 +388,7 @@ namespace UnityEngine
                 var ob = own.bounds;
                 foreach (var (sc, sb) in statics)
                 {
-                    if (ob.Intersects(sb) && bottomBefore >= sb.max.y - 0.25f && ob.min.y < sb.max.y)
+                    if (ob.Intersects(sb) && ob.min.y < sb.max.y && (bottomBefore >= sb.max.y - 0.25f || ob.center.y >= sb.max.y - 0.05f))
                     {
                         t.position += new Vector3(0, sb.max.y - ob.min.y, 0);
                         ob = own.bounds;
@@ -462,9 +462,10 @@ namespace UnityEngine
             {
                 Send(pair.Item1, pair.Item2, "OnTriggerEnter", null);
             }
+            var present = new HashSet<Collider>(colliders);
             foreach (var pair in oldTriggers.Where(p => !triggers.Contains(p)).ToList())
             {
-                if (!pair.Item1.destroyed && !pair.Item2.destroyed)
+                if (present.Contains(pair.Item1) && present.Contains(pair.Item2) && !pair.Item1.destroyed && !pair.Item2.destroyed)
                 {
                     Send(pair.Item1, pair.Item2, "OnTriggerExit", null);
                 }

@@ -86,7 +86,7 @@ namespace UnityEngine
 
         private static bool IsCopied(FieldInfo f)
         {
-            if (f.IsStatic || f.IsNotSerialized || f.IsInitOnly || f.IsLiteral)
+            if (f.IsStatic || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || f.IsLiteral)
             {
                 return false;
             }
@@ -133,7 +133,7 @@ namespace UnityEngine
                     return newList;
             }
             var type = value.GetType();
-            if (type.IsPrimitive || type.IsEnum || type.Assembly == typeof(object).Assembly || !type.IsSerializable && !type.IsValueType)
+            if (type.IsPrimitive || type.IsEnum || type.Assembly == typeof(object).Assembly || !type.IsDefined(typeof(SerializableAttribute), false) && !type.IsValueType)
             {
                 return value;
             }

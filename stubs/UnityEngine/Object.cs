@@ -251,17 +251,17 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive = false) where T : class
         {
-            return transform.GetComponentInChildren<T>(includeInactive);
+            return transform.FindInChildren<T>(includeInactive);
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class
         {
-            return transform.GetComponentsInChildren<T>(includeInactive);
+            return transform.FindAllInChildren<T>(includeInactive);
         }
 
         public T GetComponentInParent<T>() where T : class
         {
-            return transform.GetComponentInParent<T>();
+            return transform.FindInParent<T>();
         }
 
         public void SendMessage(string methodName)
@@ -278,6 +278,21 @@ namespace UnityEngine
         public static GameObject FindGameObjectWithTag(string tag)
         {
             return Engine.SceneObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
+        }
+
+        /// <summary>An active object by name, or by a path from its root such as "Canvas/Panel".</summary>
+        public static GameObject Find(string name)
+        {
+            var parts = name.Split(new[] { '/' }, 2);
+            foreach (var go in Engine.SceneObjects().Where(g => g.activeInHierarchy && g.name == parts[0]))
+            {
+                var found = parts.Length == 1 ? go.transform : go.transform.parent == null ? go.transform.Find(parts[1]) : null;
+                if (found != null && found.gameObject.activeInHierarchy)
+                {
+                    return found.gameObject;
+                }
+            }
+            return null;
         }
 
         public static GameObject FindWithTag(string tag)

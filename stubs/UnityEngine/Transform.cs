@@ -235,12 +235,12 @@ namespace UnityEngine
             }
         }
 
-        internal T GetComponentInChildren<T>(bool includeInactive) where T : class
+        internal T FindInChildren<T>(bool includeInactive) where T : class
         {
-            return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            return FindAllInChildren<T>(includeInactive).FirstOrDefault();
         }
 
-        internal T[] GetComponentsInChildren<T>(bool includeInactive) where T : class
+        internal T[] FindAllInChildren<T>(bool includeInactive) where T : class
         {
             return SelfAndDescendants()
                 .Where(t => includeInactive || t.gameObject.activeInHierarchy)
@@ -248,7 +248,7 @@ namespace UnityEngine
                 .ToArray();
         }
 
-        internal T GetComponentInParent<T>() where T : class
+        internal T FindInParent<T>() where T : class
         {
             for (var t = this; t != null; t = t.parentTransform)
             {

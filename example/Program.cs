@@ -71,6 +71,10 @@ namespace Example
                     });
                     Engine.Step(FrameTime);
                     break;
+                case "click":
+                    Click(parts[1]);
+                    Engine.Step(FrameTime);
+                    break;
                 case "screen":
                     Console.WriteLine(Screen());
                     break;
@@ -145,6 +149,28 @@ namespace Example
             catch (TargetInvocationException e)
             {
                 Debug.LogException(e.InnerException);
+            }
+        }
+
+        /// <summary>Clicks the active button at that object path, for buttons wired to the same handler.</summary>
+        public static void Click(string path)
+        {
+            var button = Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => PathOf(b.transform) == path);
+            if (button == null)
+            {
+                Console.WriteLine("No active button " + path);
+                return;
+            }
+            if (button.interactable)
+            {
+                try
+                {
+                    button.onClick.Invoke();
+                }
+                catch (TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException);
+                }
             }
         }
 

@@ -122,7 +122,7 @@ public class ShopManager : MonoBehaviour
 
         // Both the global cap and the selected item's maxUpgrade must be above the current level;
         // the price comes from upgradePrices at that level.
-        if (upgradelvl <= maximumUpgradeLvl && upgradelvl < items[currentSelectedItem].maxUpgrade)
+        if (upgradelvl < maximumUpgradeLvl && upgradelvl < items[currentSelectedItem].maxUpgrade)
         {
             //get sum
             int sum = upgradeBars[id].upgradePrices[upgradelvl];

@@ -105,17 +105,7 @@ namespace Example
             var button = SceneBuilder.FindWired(SceneBuilder.Key(typeName, methodName, args));
             if (button != null)
             {
-                if (button.interactable)
-                {
-                    try
-                    {
-                        button.onClick.Invoke();
-                    }
-                    catch (TargetInvocationException e)
-                    {
-                        Debug.LogException(e.InnerException);
-                    }
-                }
+                Click(button);
                 return;
             }
             var type = AppDomain.CurrentDomain.GetAssemblies()
@@ -161,6 +151,11 @@ namespace Example
                 Console.WriteLine("No active button " + path);
                 return;
             }
+            Click(button);
+        }
+
+        private static void Click(UnityEngine.UI.Button button)
+        {
             if (button.interactable)
             {
                 try

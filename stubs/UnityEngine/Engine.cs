@@ -243,6 +243,12 @@ namespace UnityEngine
             {
                 b.OnEngineDisable();
             }
+            else if (c is Rigidbody body)
+            {
+                // A body leaves the simulation while its object is inactive and comes back at rest.
+                body.velocity = Vector3.zero;
+                body.angularVelocity = Vector3.zero;
+            }
         }
 
         internal static void Activate(GameObject go)

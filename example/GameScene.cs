@@ -95,7 +95,7 @@ namespace Example
                 .Select((v, i) => Obj("PickupPoint" + i, pickups, v).transform).ToArray(),
                 "cubes", new[] { p.HpCube, p.ShieldCube, p.EnergyCube });
 
-            var radar = Obj("RadarCamera", (Transform)null, new Vector3(0, 100, 0));
+            var radar = Obj("RadarCamera", player, new Vector3(0, 100, 0));
             Add<Camera>(radar);
             Add<RadarCamera>(radar, "playerController", playerController);
         }
@@ -185,11 +185,12 @@ namespace Example
                 "COM", com.transform, "engineTorque", 3000f, "brake", 3000f);
             Add<PlayerCar>(carObject, "rigid", carBody);
 
-            var player = Obj("Player", (Transform)null, new Vector3(0, 1, 0), "Player", "Player");
+            var player = Obj("Player", (Transform)null, new Vector3(0, 1.6f, 8), "Player", "Player");
             var body = Add<Rigidbody>(player);
             body.mass = 100;
             body.constraints = RigidbodyConstraints.FreezeRotation;
             var capsule = Add<CapsuleCollider>(player);
+            capsule.height = 3.2f;
             var steps = Add<AudioSource>(player);
             steps.clip = Clip("Steps");
             steps.loop = true;
@@ -210,6 +211,7 @@ namespace Example
             Add<AnimatorEventHandler>(transforming);
 
             var crosshairObject = Obj("CrosshairTrigger", player, layer: "Triggers");
+            Add<Rigidbody>(crosshairObject).isKinematic = true;
             Box(crosshairObject, new Vector3(0, 0, 16), new Vector3(8, 4, 30), true);
             var crosshair = Add<CrosshairTrigger>(crosshairObject);
 
@@ -302,6 +304,7 @@ namespace Example
             var ammo = Text("AmmoText", walking);
             var weaponIcon = Image("WeaponIcon", walking);
             Set(joystick, "dragTouchId", -1);
+            Set(player, "joystick", joystick);
 
             var drivingCanvas = Obj("DrivingCanvas", root, active: false);
             var driving = Obj("DrivingControls", drivingCanvas);

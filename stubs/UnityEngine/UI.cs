@@ -52,7 +52,14 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite;
-        public float fillAmount = 1f;
+        private float fill = 1f;
+
+        /// <summary>Kept within 0..1, as in Unity.</summary>
+        public float fillAmount
+        {
+            get { return fill; }
+            set { fill = Mathf.Clamp01(value); }
+        }
     }
 
     public class Selectable : Behaviour

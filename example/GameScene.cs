@@ -213,7 +213,6 @@ namespace Example
             var crosshairObject = Obj("CrosshairTrigger", player, layer: "Triggers");
             Add<Rigidbody>(crosshairObject).isKinematic = true;
             Box(crosshairObject, new Vector3(0, 0, 16), new Vector3(8, 4, 30), true);
-            Add<Rigidbody>(crosshairObject).isKinematic = true;
             var crosshair = Add<CrosshairTrigger>(crosshairObject);
 
             var gun = Obj("Gun", player, new Vector3(0.4f, 0.5f, 0.4f));

@@ -18,6 +18,11 @@ namespace UnityStandardAssets.CrossPlatformInput
         {
             axes[name] = value;
         }
+
+        internal static void Reset()
+        {
+            axes.Clear();
+        }
     }
 
     /// <summary>The on-screen joystick; dragTouchId is -1 while no finger drags it.</summary>

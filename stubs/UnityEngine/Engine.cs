@@ -93,6 +93,7 @@ namespace UnityEngine
             Input.Reset();
             Physics.Reset();
             AudioSource.Played.Clear();
+            UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.Reset();
         }
 
         /// <summary>Marks a root object as a prefab asset: it is not in the scene, and only its clones run.</summary>

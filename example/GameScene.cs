@@ -116,7 +116,9 @@ namespace Example
         }
 
         /// <summary>A grid of road waypoints every Block metres, with brake zones along the main
-        /// avenue, park places and sidewalk waypoints.</summary>
+        /// avenue, park places and sidewalk waypoints. Waypoints and zones are on the layer a car's
+        /// look ahead skips, and the centre, where the player starts, has no waypoint: that look
+        /// ahead finds the car's own body at the world origin, and stops the car near it.</summary>
         private static Transform BuildRoads(out Transform parkPlaces, out Transform humanWaypoints)
         {
             var roads = Obj("Waypoints").transform;
@@ -125,7 +127,11 @@ namespace Example
             {
                 for (int z = -5; z <= 5; z++)
                 {
-                    var go = Obj("Waypoint_" + x + "_" + z, roads, new Vector3(x * Block, 0, z * Block), layer: "TrafficTriggers");
+                    if (x == 0 && z == 0)
+                    {
+                        continue;
+                    }
+                    var go = Obj("Waypoint_" + x + "_" + z, roads, new Vector3(x * Block, 0, z * Block), layer: "Ignore Raycast");
                     var sphere = go.AddComponent<SphereCollider>();
                     sphere.isTrigger = true;
                     sphere.radius = 2f;
@@ -142,7 +148,7 @@ namespace Example
             var zones = Obj("BrakeZones");
             for (int z = -5; z <= 5; z++)
             {
-                Box(Obj("BrakeZone" + z, zones, new Vector3(0, 0, z * Block), "BrakeZone", "TrafficTriggers"), new Vector3(0, 1, 0), new Vector3(14, 4, 14), true);
+                Box(Obj("BrakeZone" + z, zones, new Vector3(0, 0, z * Block), "BrakeZone", "Ignore Raycast"), new Vector3(0, 1, 0), new Vector3(14, 4, 14), true);
             }
             parkPlaces = Obj("ParkPlaces").transform;
             for (int i = 0; i < 12; i++)

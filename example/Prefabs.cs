@@ -137,7 +137,7 @@ namespace Example
         {
             var go = Prefab("Pedestrian", "Human", "Human");
             var icon = Obj("MapIcon", go, new Vector3(0, 10, 0), active: false);
-            Add<HumanController>(go, "healthMax", 20, "reward", 10, "mapIconTarget", icon);
+            Add<HumanController>(go, "healthMax", 10, "reward", 10, "mapIconTarget", icon);
             go.GetComponent<Rigidbody>().mass = 70;
             go.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeRotation;
             var capsule = go.AddComponent<CapsuleCollider>();

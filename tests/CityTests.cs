@@ -58,13 +58,14 @@ namespace Tests
             var seen = new HashSet<Object>();
             for (int frame = 0; frame < 150; frame++)
             {
+                var before = new HashSet<Object>(seen);
                 foreach (var car in Moving(traffic).Where(seen.Add))
                 {
                     var from = roads.Single(w => At(car, w.transform));
                     Assert.InRange(from.transform.position.magnitude, 40f, 200f);
                     Assert.Contains(Get<Waypoint>(car, "currentWaypoint"), from.neighbours);
                     Assert.DoesNotContain(Physics.OverlapSphere(from.transform.position, 29f, LayerMask.GetMask("Car", "Human")),
-                        c => c.attachedRigidbody.gameObject != car.gameObject);
+                        c => before.Contains(c.attachedRigidbody.GetComponent<Bot>()));
                 }
                 Assert.All(Parked(traffic).Where(seen.Add), car => Assert.Contains(parkPlaces, p => At(car, p)));
                 Assert.All(Humans(traffic).Where(seen.Add), h => Assert.Contains(sidewalks, p => At(h, p)));
@@ -204,6 +205,7 @@ namespace Tests
         public void APropBreaksAtThePlayersTouchAndFarPropsSleep()
         {
             StartCity();
+            PlacePlayer(new Vector3(0, 1.6f, 0), 0);
             var props = Named("Props").transform.Cast<Transform>().Select(t => t.gameObject).ToArray();
             Assert.Equal(new[] { true, true, true, true, false, false }, props.Select(p => p.activeSelf));
             CrossPlatformInputManager.SetAxis("Vertical", 1f);

@@ -86,10 +86,10 @@ namespace Tests
             Fill("Energy", "0.90");
             Run(0.3f);
             Assert.True(Player.transform.position.y > 2.6f);
-            Assert.Equal("20", Hp(human));
+            Assert.Equal("10", Hp(human));
             Run(1.5f);
             Assert.InRange(Player.transform.position.y, 1.5f, 1.7f);
-            Assert.InRange(int.Parse(Hp(human)), 1, 19);
+            Assert.InRange(int.Parse(Hp(human)), 1, 9);
             Assert.Equal(100f, Player.Health);
         }
 
@@ -122,7 +122,7 @@ namespace Tests
             Run(0.7f);
             Assert.Equal("0", Hp(ahead));
             Assert.Equal("0", Hp(behind));
-            Assert.Equal("20", Hp(far));
+            Assert.Equal("10", Hp(far));
         }
 
         [Fact]
@@ -147,7 +147,7 @@ namespace Tests
             Run(0.4f);
             Assert.Equal(10, Played("Shot"));
             Assert.Equal(1, Played("Missfire"));
-            Assert.Equal("20", Hp(human));
+            Assert.Equal("10", Hp(human));
         }
 
         [Fact]

@@ -40,15 +40,15 @@ public class HumanController : Bot, IHitable
         animator = GetComponentInChildren<Animator>();
         nav = GetComponent<UnityEngine.AI.NavMeshAgent>();
         rigid = GetComponent<Rigidbody>();
-
-        if (mapIconTarget != null)
-        {
-            mapIconTarget.SetActive(isMissionTarget);
-        }
     }
 
     private void Start()
     {
+        if (mapIconTarget != null)
+        {
+            mapIconTarget.SetActive(isMissionTarget);
+        }
+
         // A human already dead at start keeps its agent off.
         if (IsDead) return;
 

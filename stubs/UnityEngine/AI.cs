@@ -1,6 +1,6 @@
-// Stand-in for the Unity engine's navigation: the ground is flat and all walkable, so a sampled
-// point is the point itself, a path runs straight from start to end, and an agent walks straight
-// to its destination at its speed and halts at its stopping distance.
+// Stand-in for the Unity engine's navigation: the ground is flat, at height 0, and all walkable,
+// so a sampled point is the point itself on the ground, a path runs straight from start to end,
+// and an agent walks straight to its destination at its speed and halts at its stopping distance.
 namespace UnityEngine.AI
 {
     public enum NavMeshPathStatus
@@ -29,7 +29,7 @@ namespace UnityEngine.AI
 
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, hit = true };
+            hit = new NavMeshHit { position = new Vector3(sourcePosition.x, 0f, sourcePosition.z), distance = Mathf.Abs(sourcePosition.y), hit = true };
             return true;
         }
 

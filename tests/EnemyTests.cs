@@ -161,7 +161,7 @@ namespace Tests
             Assert.True(Life < life);
 
             SetAxis("Vertical", -1);
-            RunUntil(() => Dist(robot) < 1.5f);
+            RunUntil(() => Dist(robot) < 1f);
             SetAxis("Vertical", 0);
             life = Life;
             Run(1.5f);

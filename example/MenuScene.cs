@@ -32,7 +32,7 @@ namespace Example
             var loadingPanel = Obj("LoadingPanel", canvas);
             Text("LoadingText", loadingPanel.transform, "Loading...");
 
-            var menuManager = Add<MenuManager>(managers, "loadingPanel", loadingPanel, "locationPrefab", location);
+            Add<MenuManager>(managers, "loadingPanel", loadingPanel, "locationPrefab", location);
             var loading = Add<LoadingManager>(managers, "loadingPanel", loadingPanel);
             Add<CheatGUI>(Obj("CheatGUI", managers));
             Add<GameCenterInit>(Obj("GameCenter", managers));

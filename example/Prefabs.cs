@@ -116,7 +116,7 @@ namespace Example
             var positions = new[] { new Vector3(-0.8f, 0.4f, 1.4f), new Vector3(0.8f, 0.4f, 1.4f), new Vector3(-0.8f, 0.4f, -1.4f), new Vector3(0.8f, 0.4f, -1.4f) };
             var wheels = names.Select((n, i) => Add<WheelCollider>(Obj(n, colliders, positions[i]))).ToArray();
             var wheelModels = names.Select((n, i) => Obj(n, models, positions[i]).transform).ToArray();
-            var rcc = Add<RCCCarControllerV2>(go,
+            Add<RCCCarControllerV2>(go,
                 "FrontLeftWheelCollider", wheels[0], "FrontRightWheelCollider", wheels[1],
                 "RearLeftWheelCollider", wheels[2], "RearRightWheelCollider", wheels[3],
                 "FrontLeftWheelTransform", wheelModels[0], "FrontRightWheelTransform", wheelModels[1],

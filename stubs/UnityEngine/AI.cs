@@ -25,8 +25,6 @@ namespace UnityEngine.AI
 
     public static class NavMesh
     {
-        public const int AllAreas = -1;
-
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
             hit = new NavMeshHit { position = new Vector3(sourcePosition.x, 0f, sourcePosition.z), distance = Mathf.Abs(sourcePosition.y), hit = true };
@@ -45,8 +43,6 @@ namespace UnityEngine.AI
     {
         public float speed = 3.5f;
         public float stoppingDistance;
-        public float angularSpeed = 120f;
-        public float acceleration = 8f;
         public bool updateRotation = true;
         public bool isStopped;
 
@@ -81,11 +77,6 @@ namespace UnityEngine.AI
         public void Resume()
         {
             isStopped = false;
-        }
-
-        public void ResetPath()
-        {
-            hasDestination = false;
         }
 
         public bool hasPath { get { return hasDestination && enabled; } }

@@ -47,10 +47,6 @@ namespace UnityEngine
             Play(name);
         }
 
-        public void ResetTrigger(string name)
-        {
-        }
-
         public void SetBool(string name, bool value)
         {
             var was = GetBool(name);

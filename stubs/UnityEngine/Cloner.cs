@@ -137,16 +137,13 @@ namespace UnityEngine
             {
                 return value;
             }
-            var result = type.IsValueType ? value : Activator.CreateInstance(type, true);
-            if (type.IsValueType)
-            {
-                result = RuntimeHelpers(value);
-            }
+            var result = type.IsValueType ? CopyBox(value) : Activator.CreateInstance(type, true);
             CopyFields(value, result, map);
             return result;
         }
 
-        private static object RuntimeHelpers(object boxed)
+        /// <summary>A new box holding a copy of the boxed struct.</summary>
+        private static object CopyBox(object boxed)
         {
             return typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(boxed, null);
         }

@@ -556,7 +556,6 @@ namespace UnityEngine.SceneManagement
 
     public class AsyncOperation
     {
-        public bool isDone;
     }
 
     public static class SceneManager
@@ -566,11 +565,6 @@ namespace UnityEngine.SceneManagement
         {
             Engine.RequestSceneLoad(sceneName);
             return new AsyncOperation();
-        }
-
-        public static void LoadScene(string sceneName)
-        {
-            Engine.RequestSceneLoad(sceneName);
         }
     }
 }

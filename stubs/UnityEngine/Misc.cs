@@ -166,11 +166,6 @@ namespace UnityEngine
             Save();
         }
 
-        public static bool HasKey(string key)
-        {
-            return Values.ContainsKey(key);
-        }
-
         public static void DeleteAll()
         {
             Values.Clear();
@@ -187,8 +182,6 @@ namespace UnityEngine
     public enum KeyCode
     {
         None,
-        Escape,
-        Space,
         U
     }
 
@@ -284,11 +277,6 @@ namespace UnityEngine
             return i;
         }
 
-        public static string LayerToName(int layer)
-        {
-            return layer < names.Count ? names[layer] ?? string.Empty : string.Empty;
-        }
-
         public static int GetMask(params string[] layerNames)
         {
             return layerNames.Aggregate(0, (mask, n) => mask | (1 << NameToLayer(n)));
@@ -342,13 +330,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public Material sharedMaterial;
-        public bool enabled = true;
-
-        public Material material
-        {
-            get { return sharedMaterial; }
-            set { sharedMaterial = value; }
-        }
     }
 
     public class MeshRenderer : Renderer
@@ -363,9 +344,6 @@ namespace UnityEngine
     {
     }
 
-    public class RectTransform : Transform
-    {
-    }
 }
 
 namespace UnityEngine.Serialization

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's physics, kept plain: colliders are axis-aligned boxes; bodies
-// fall, move by their velocity and rest on top of solid colliders without a body; wheels push a
+// fall, move by their velocity and rest on top of solid colliders without a body, where ground
+// friction slows those without wheels; wheels push a
 // body along its forward axis; triggers and collisions send their messages; queries are
 // Raycast, OverlapSphere and BoxCastAll with layer masks.
 using System;
@@ -192,6 +193,9 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = -5;
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
 
+        /// <summary>Ground friction that slows a body without wheels sliding on a solid collider.</summary>
+        private const float Friction = 0.6f;
+
         private static HashSet<(Collider, Collider)> triggerPairs = new HashSet<(Collider, Collider)>();
         private static HashSet<(Collider, Collider)> collisionPairs = new HashSet<(Collider, Collider)>();
 
@@ -383,6 +387,7 @@ namespace UnityEngine
             var solids = body.GetComponentsInChildren<Collider>().Where(x => x.enabledFlag && !x.isTrigger && !(x is WheelCollider) && x.attachedRigidbody == body).ToList();
             var bottomBefore = solids.Count > 0 ? solids.Min(x => x.bounds.min.y) : t.position.y;
             t.position += body.velocity * dt;
+            var resting = false;
             foreach (var own in solids)
             {
                 var ob = own.bounds;
@@ -392,12 +397,18 @@ namespace UnityEngine
                     {
                         t.position += new Vector3(0, sb.max.y - ob.min.y, 0);
                         ob = own.bounds;
+                        resting = true;
                         if (body.velocity.y < 0f)
                         {
                             body.velocity = new Vector3(body.velocity.x, 0f, body.velocity.z);
                         }
                     }
                 }
+            }
+            if (resting && wheels.Length == 0)
+            {
+                var flat = Vector3.MoveTowards(new Vector3(body.velocity.x, 0f, body.velocity.z), Vector3.zero, Friction * -gravity.y * dt);
+                body.velocity = new Vector3(flat.x, body.velocity.y, flat.z);
             }
         }
 

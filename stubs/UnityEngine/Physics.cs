@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine's physics, kept plain: colliders are axis-aligned boxes; bodies
 // fall, move by their velocity and rest on top of solid colliders without a body, where ground
-// friction slows those without wheels; wheels push a
-// body along its forward axis; triggers and collisions send their messages; queries are
-// Raycast, OverlapSphere and BoxCastAll with layer masks.
+// friction slows those without wheels; wheels push a body along its forward axis; triggers and
+// collisions send their messages; queries are Raycast, OverlapSphere and BoxCastAll with layer
+// masks.
 using System;
 using System.Collections.Generic;
 using System.Linq;

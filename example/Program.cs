@@ -32,8 +32,8 @@ namespace Example
         public static void Setup()
         {
             Application.companyName = "Lanridor";
-            Application.productName = "Robot Car City";
-            Application.bundleIdentifier = "com.example.robotcarcity";
+            Application.productName = "Example Product";
+            Application.bundleIdentifier = "com.example.product";
             UnityEngine.Screen.width = 1280;
             UnityEngine.Screen.height = 720;
             Engine.RegisterScene("Menu", MenuScene.Build);

@@ -232,13 +232,13 @@ namespace Tests
             Click("MainPanel/RateButton");
             Press("RateAs.RateAsButton", "3");
 
-            Assert.Equal("mailto:contact01@mail.example?subject=Robot Car City&body=I rate this game at 3", Application.LastOpenedUrl);
+            Assert.Equal("mailto:contact01@mail.example?subject=Example Product&body=I rate this game at 3", Application.LastOpenedUrl);
             Assert.True(Ui("RatePanel/StarOn3").activeSelf);
             Assert.False(Ui("RatePanel/StarOff3").activeSelf);
             Assert.False(Ui("RatePanel/StarOn4").activeSelf);
 
             Press("RateAs.RateAsButton", "4");
-            Assert.Equal("market://details?id=com.example.robotcarcity", Application.LastOpenedUrl);
+            Assert.Equal("market://details?id=com.example.product", Application.LastOpenedUrl);
             Assert.True(Ui("RatePanel/StarOn4").activeSelf);
 
             Click("BackButton");

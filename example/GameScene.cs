@@ -171,25 +171,10 @@ namespace Example
             var skins = Enumerable.Range(1, MenuScene.Items).Select(i => Material("Skin" + i)).ToArray();
 
             var carObject = Obj("PlayerCar", (Transform)null, Vector3.zero, "Player", "Player");
-            var carBody = Add<Rigidbody>(carObject);
-            carBody.mass = 1000;
-            Box(carObject, new Vector3(0, 0.75f, 0), new Vector3(2, 1.5f, 4.5f));
+            Prefabs.CarBody(carObject, 3000f);
             Box(Obj("RamTrigger", carObject, layer: "PlayerCarTrigger"), new Vector3(0, 0.75f, 0.3f), new Vector3(2.4f, 1.6f, 5.2f), true);
             var carRenderer = Add<MeshRenderer>(Obj("Body", carObject));
-            var com = Obj("COM", carObject, new Vector3(0, 0.5f, 0));
-            var wheelNames = new[] { "FrontLeft", "FrontRight", "RearLeft", "RearRight" };
-            var wheelPositions = new[] { new Vector3(-0.8f, 0.4f, 1.4f), new Vector3(0.8f, 0.4f, 1.4f), new Vector3(-0.8f, 0.4f, -1.4f), new Vector3(0.8f, 0.4f, -1.4f) };
-            var wheelColliders = Obj("WheelColliders", carObject);
-            var wheelModels = Obj("WheelModels", carObject);
-            var wheels = wheelNames.Select((n, i) => Add<WheelCollider>(Obj(n, wheelColliders, wheelPositions[i]))).ToArray();
-            var models = wheelNames.Select((n, i) => Obj(n, wheelModels, wheelPositions[i]).transform).ToArray();
-            Add<RCCCarControllerV2>(carObject,
-                "FrontLeftWheelCollider", wheels[0], "FrontRightWheelCollider", wheels[1],
-                "RearLeftWheelCollider", wheels[2], "RearRightWheelCollider", wheels[3],
-                "FrontLeftWheelTransform", models[0], "FrontRightWheelTransform", models[1],
-                "RearLeftWheelTransform", models[2], "RearRightWheelTransform", models[3],
-                "COM", com.transform, "engineTorque", 3000f, "brake", 3000f);
-            Add<PlayerCar>(carObject, "rigid", carBody);
+            Add<PlayerCar>(carObject, "rigid", carObject.GetComponent<Rigidbody>());
 
             var player = Obj("Player", (Transform)null, new Vector3(0, 1.6f, 8), "Player", "Player");
             var body = Add<Rigidbody>(player);

@@ -105,23 +105,9 @@ namespace Example
         private GameObject Vehicle(string name, Type controller, string tag, string layer)
         {
             var go = Prefab(name, tag, layer);
-            Add<Rigidbody>(go).mass = 1000;
-            Box(go, new Vector3(0, 0.75f, 0), new Vector3(2, 1.5f, 4.5f));
+            CarBody(go, 1500f);
             Box(Obj("HitTrigger", go, layer: "TrafficTriggers"), new Vector3(0, 0.75f, 0.3f), new Vector3(2.2f, 1.6f, 5f), true);
-            var com = Obj("COM", go, new Vector3(0, 0.5f, 0));
             Add<MeshRenderer>(Obj("Body", go), "sharedMaterial", Material(name));
-            var colliders = Obj("WheelColliders", go);
-            var models = Obj("WheelModels", go);
-            var names = new[] { "FrontLeft", "FrontRight", "RearLeft", "RearRight" };
-            var positions = new[] { new Vector3(-0.8f, 0.4f, 1.4f), new Vector3(0.8f, 0.4f, 1.4f), new Vector3(-0.8f, 0.4f, -1.4f), new Vector3(0.8f, 0.4f, -1.4f) };
-            var wheels = names.Select((n, i) => Add<WheelCollider>(Obj(n, colliders, positions[i]))).ToArray();
-            var wheelModels = names.Select((n, i) => Obj(n, models, positions[i]).transform).ToArray();
-            Add<RCCCarControllerV2>(go,
-                "FrontLeftWheelCollider", wheels[0], "FrontRightWheelCollider", wheels[1],
-                "RearLeftWheelCollider", wheels[2], "RearRightWheelCollider", wheels[3],
-                "FrontLeftWheelTransform", wheelModels[0], "FrontRightWheelTransform", wheelModels[1],
-                "RearLeftWheelTransform", wheelModels[2], "RearRightWheelTransform", wheelModels[3],
-                "COM", com.transform, "engineTorque", 1500f, "brake", 3000f, "maxspeed", 80f);
             if (controller != null)
             {
                 var icon = Obj("MapIcon", go, new Vector3(0, 10, 0), active: false);
@@ -131,6 +117,26 @@ namespace Example
                     "mapIconTarget", icon, "explodeAfterBurnDelayMin", 1f, "explodeAfterBurnDelayMax", 2f, "removeAfterDestroyDelay", 10f);
             }
             return go;
+        }
+
+        /// <summary>A car's body: its solid box, centre of mass, four wheels and the car controller.</summary>
+        public static RCCCarControllerV2 CarBody(GameObject go, float engineTorque)
+        {
+            Add<Rigidbody>(go).mass = 1000;
+            Box(go, new Vector3(0, 0.75f, 0), new Vector3(2, 1.5f, 4.5f));
+            var com = Obj("COM", go, new Vector3(0, 0.5f, 0));
+            var colliders = Obj("WheelColliders", go);
+            var models = Obj("WheelModels", go);
+            var names = new[] { "FrontLeft", "FrontRight", "RearLeft", "RearRight" };
+            var positions = new[] { new Vector3(-0.8f, 0.4f, 1.4f), new Vector3(0.8f, 0.4f, 1.4f), new Vector3(-0.8f, 0.4f, -1.4f), new Vector3(0.8f, 0.4f, -1.4f) };
+            var wheels = names.Select((n, i) => Add<WheelCollider>(Obj(n, colliders, positions[i]))).ToArray();
+            var wheelModels = names.Select((n, i) => Obj(n, models, positions[i]).transform).ToArray();
+            return Add<RCCCarControllerV2>(go,
+                "FrontLeftWheelCollider", wheels[0], "FrontRightWheelCollider", wheels[1],
+                "RearLeftWheelCollider", wheels[2], "RearRightWheelCollider", wheels[3],
+                "FrontLeftWheelTransform", wheelModels[0], "FrontRightWheelTransform", wheelModels[1],
+                "RearLeftWheelTransform", wheelModels[2], "RearRightWheelTransform", wheelModels[3],
+                "COM", com.transform, "engineTorque", engineTorque, "brake", 3000f);
         }
 
         private GameObject MakeHuman()

@@ -179,6 +179,7 @@ namespace Example
             animator.AddClip("Hit", 0.5f, "OnAnimationEnd");
             animator.AddClip("DeathBack", 1.5f, "OnAnimationEnd");
             animator.BlockClip("DeathBack", "IsDead");
+            animator.AddClip("IsDead", 1f);
             animator.AddClip("AttackingMelee", 1f, "OnAnimationKick");
             Add<BotAnimatorEventHandler>(model);
             Add<SkinnedMeshRenderer>(model, "sharedMaterial", Material(name));

@@ -112,6 +112,7 @@ public class ShopManager : MonoBehaviour
         // The upgrade loops above read the selection from before this assignment; RefreshGallery
         // rereads the levels afterwards.
         currentSelectedItem = PlayerPrefs.GetInt("selectedItem", 0);
+        currentViewedItem = currentSelectedItem;
 
         RefreshGallery();
     }

@@ -145,9 +145,12 @@ namespace Tests
             Assert.True(nav.enabled);
 
             var money = GameManager.Money;
+            soldier.Hit(5, Vector3.zero, false);
             soldier.Hit(30, Vector3.zero, true);
             Assert.InRange(GameManager.Money - money, 1 + 10, 100 + 10);
             Assert.Equal("StarOn", Star(1));
+            Run(0.6f);
+            Assert.False(nav.enabled);
         }
 
         [Fact]
@@ -274,6 +277,8 @@ namespace Tests
             Assert.True(Life < life);
             Assert.Contains("BulletImpact", AudioSource.Played);
 
+            heli.Hit(1, Vector3.forward * 50, true);
+            var at = heli.transform.position;
             heli.Hit(1000, Vector3.zero, true);
             Assert.Equal(200, GameManager.Money);
             var turn = heli.transform.rotation;
@@ -282,6 +287,7 @@ namespace Tests
             Assert.Contains("Fire", AudioSource.Played);
             Run(2);
             Assert.Contains("Explosion", AudioSource.Played);
+            Assert.True(Vector3.ProjectOnPlane(heli.transform.position - at, Vector3.up).magnitude < 5);
             Assert.Equal("Destroyed", heli.GetComponentInChildren<MeshRenderer>().sharedMaterial.name);
             Run(10);
             Assert.True(heli == null);
@@ -311,6 +317,9 @@ namespace Tests
             var parked = Object.FindObjectsOfType<CarController>().Single(c => c.name == "ArmyTruck(Clone)");
             Assert.True((at - parked.transform.position).magnitude < 0.1f);
             Assert.Contains(parked, (List<CarController>)SceneBuilder.Get(TrafficManager.Instance, "carsParked"));
+            parked.Hit(1000, Vector3.zero, false);
+            Run(2.1f);
+            Assert.DoesNotContain(parked, (List<CarController>)SceneBuilder.Get(TrafficManager.Instance, "carsParked"));
         }
     }
 }

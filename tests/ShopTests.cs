@@ -196,7 +196,7 @@ namespace Tests
         }
 
         [Fact]
-        public void PlayerTakesTheSelectedItemsSkinAndUpgradeLevels()
+        public void PlayerTakesTheSelectedItemsSkinAndUpgradeLevelsOnEveryVisit()
         {
             OpenShop(5000);
             Press("ShopManager.NextItem");
@@ -223,6 +223,13 @@ namespace Tests
                 player.kickDamage, (int)SceneBuilder.Get(player, "punchDamage"), (int)SceneBuilder.Get(player, "jumpDamage") };
             Assert.Equal(new[] { 120, 70, 160, 7, 35, 40, 15 }, stats);
             Assert.Equal(40 + 6f * 4, car.GetComponent<RCCCarControllerV2>().maxspeed, 3);
+
+            Press("LoadingManager.LoadSceneAsync", "Menu");
+            Run(0.1f);
+            Press("LoadingManager.LoadSceneAsync", "Game");
+            Run(0.1f);
+            Assert.Equal(2, PlayerPrefs.GetInt("selectedItem"));
+            Assert.Equal(120, Find<PlayerController>().HealthMax);
         }
 
         [Fact]

@@ -381,6 +381,7 @@ namespace Managers
 			if (!carsParked.Contains(car))
 			{
 				carsParked.Add(car);
+				car.AddListenerDestroyed(OnObjectDeath);
 			}
 		}
 

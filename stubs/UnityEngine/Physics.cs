@@ -11,9 +11,35 @@ namespace UnityEngine
 {
     public class Rigidbody : Component
     {
-        public Vector3 velocity;
+        private Vector3 moving;
+        private bool kinematic;
         public Vector3 angularVelocity;
-        public bool isKinematic;
+
+        /// <summary>A kinematic body keeps no velocity: a write to it has no effect.</summary>
+        public Vector3 velocity
+        {
+            get { return moving; }
+            set
+            {
+                if (!kinematic)
+                {
+                    moving = value;
+                }
+            }
+        }
+
+        public bool isKinematic
+        {
+            get { return kinematic; }
+            set
+            {
+                kinematic = value;
+                if (value)
+                {
+                    moving = Vector3.zero;
+                }
+            }
+        }
         public bool useGravity = true;
         public float mass = 1f;
         public float drag;

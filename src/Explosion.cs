@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class Explosion
@@ -12,6 +13,7 @@ public static class Explosion
 
         var overlaps = Physics.OverlapSphere(position, radius, (int) layerMask);
         var sqrRad = radius * radius;
+        var hitables = new List<IHitable>();
         foreach (var collider in overlaps)
         {
             IHitable h = null;
@@ -32,12 +34,13 @@ public static class Explosion
                     ? collider.attachedRigidbody.GetComponent<IHitable>()
                     : collider.GetComponent<IHitable>();
             }
-            if (h != null)
+            // A hitable with several colliders in the sphere is hit once.
+            if (h != null && !hitables.Contains(h))
             {
-                // Uses the hitable's pivot, which can lie outside the radius and make the factor
-                // negative.
+                hitables.Add(h);
+                // Uses the hitable's pivot; a pivot outside the radius gets a factor of 0.
                 var dirToTarget = (h as MonoBehaviour).transform.position - position;
-                var distance = 1f - dirToTarget.sqrMagnitude / sqrRad;
+                var distance = Mathf.Max(0f, 1f - dirToTarget.sqrMagnitude / sqrRad);
                 // Every explosion hit counts as dealt by the player.
                 h.Hit((int)(maxDamage * distance), dirToTarget.normalized * distance * maxImpulse,true);
             }

@@ -141,7 +141,8 @@ public class HumanController : Bot, IHitable
             Debug.Log("Null wp", gameObject);
             Debug.Break();
         }
-        return wp.position;
+        // With no waypoint the walker stays where it is and looks again on arrival.
+        return wp != null ? wp.position : transform.position;
     }
 
     private void DeathHappened(Vector3 pos)
@@ -156,7 +157,7 @@ public class HumanController : Bot, IHitable
 
     public void Scare()
     {
-        NewDestination(true);
+        nav.SetDestination(NewDestination(true));
 
         fearTimer = 20;
         AudioManager.PlaySound("ScreamMale" + Random.Range(1, 4), gameObject, 0f, 1f, 5f, 50f);

@@ -18,12 +18,11 @@ public class ShopManager : MonoBehaviour
         public int[] upgradePrices;
 
         /// <summary>
-        /// Price is the entry at curLvl, but 0 is returned once curLvl + 1 reaches the array
-        /// length, so the last entry is never charged here.
+        /// Price is the entry at curLvl, the one UpgradeLevelUp charges; 0 past the last entry.
         /// </summary>
         public int GetPrice()
         {
-            if (curLvl + 1 < upgradePrices.Length)
+            if (curLvl < upgradePrices.Length)
             {
                 return upgradePrices[curLvl];
             }

@@ -9,8 +9,7 @@ public class TankWeapon : Weapon
 
     public override bool Fire(UnityEngine.Vector3 hitPoint, bool hit, UnityEngine.Vector3 hitNormal)
     {
-        // Repeats the base cooldown and misfire checks without calling base.Fire, and never
-        // decrements loadedAmmo here.
+        // Repeats the base cooldown and misfire checks without calling base.Fire.
         if (!CanShoot) return false;
         nextFireTime = UnityEngine.Time.time + (1/rateOfFire);
         if (loadedAmmo < 1)
@@ -18,6 +17,7 @@ public class TankWeapon : Weapon
             Missfire();
             return false;
         }
+        loadedAmmo--;
 
         // Fixed radius 5 and impulse 10; the mask leaves out trigger layers.
         Explosion.Explode(explosionPrefab, hitPoint, 5, damage, 10, ~UnityEngine.LayerMask.GetMask("Triggers", "Ignore Raycast", "PlayerCarTrigger"));

@@ -16,9 +16,10 @@ public class WaterDeath : MonoBehaviour {
 
         if (hitable != null && !hitable.IsDead)
         {
-            // The hit equals health plus shield, so the target is meant to lose everything in one
-            // blow.
-            hitable.Hit((int)Controllers.PlayerController.instance.Health + (int)Controllers.PlayerController.instance.Shield, Vector3.zero, false);
+            // The player, or its car, loses its health plus shield in one blow; any other target
+            // takes a blow that no health survives.
+            var player = Controllers.PlayerController.instance;
+            hitable.Hit(hitable is Controllers.PlayerController || hitable is PlayerCar ? (int)player.Health + (int)player.Shield : int.MaxValue, Vector3.zero, false);
             if (hitable is Controllers.CarController && (hitable as Controllers.CarController).IsPlayerControlling)
             {
                 FindObjectOfType<Controllers.PlayerController>().Hit(1000, Vector3.zero, false);

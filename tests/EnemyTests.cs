@@ -90,6 +90,10 @@ namespace Tests
             Run(5);
             Assert.Equal(2, All<SoldierController>().Length);
             Assert.Contains(All<SoldierController>(), s => !sent.Contains(s));
+
+            Press("WantedLevelManager.AddWantedPercents", "100");
+            Run(16);
+            Assert.Equal(3, All<SoldierController>().Length);
         }
 
         [Fact]

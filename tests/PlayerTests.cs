@@ -237,6 +237,7 @@ namespace Tests
             var runaway = Pedestrian(p, 0, 10);
             swimmer.transform.position = new Vector3(350, 0, 350);
             runaway.transform.position = new Vector3(600, 0, 0);
+            SceneBuilder.Set(swimmer.GetComponent<HumanController>(), "health", 1000);
             Run(0.1f);
             Assert.Equal("0", Hp(swimmer));
             Assert.Equal("0", Hp(runaway));
@@ -265,6 +266,9 @@ namespace Tests
             Run(2f);
             Near(Player.transform.position, rig.position, 0.1f);
             Near(Player.transform.forward, rig.forward, 0.01f);
+            rig.position = Player.transform.position + Vector3.right * 3;
+            Engine.Step(Program.FrameTime);
+            Near(Player.transform.position + Vector3.right * 2.5f, rig.position, 0.01f);
             Near(Vector3.down, radar.forward, 0.01f);
             Near(Player.transform.position + Vector3.up * 100, radar.position, 0.01f);
             Near(Player.transform.forward, radar.up, 0.01f);

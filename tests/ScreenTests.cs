@@ -184,6 +184,9 @@ namespace Tests
         [Fact]
         public void MusicLoopsOnceAndShotSoundsPlayOnTheGunForTheirLength()
         {
+            new GameObject("AudioManager").AddComponent<AudioManager>();
+            AudioManager.PlaySound("Coin");
+            Assert.Single(AudioSource.Played, "Coin");
             Load("Menu");
             LoadCalmGame();
             Assert.Equal(new[] { "Menu", "Game" }, AudioSource.Played.Where(c => c == "Menu" || c == "Game"));

@@ -103,6 +103,7 @@ namespace Tests
         {
             LoadQuietGame();
             var crate = Spawn("Crate", new Vector3(25, 0, -75));
+            SceneBuilder.Box(crate, new Vector3(0, 0.5f, 0), Vector3.one);
             var target = crate.transform.position + Vector3.up * 0.5f;
             var shooter = Spawn("BazookaSoldier", new Vector3(30, 0, -90), -18.4f).GetComponentInChildren<Bazooka>();
             var spawn = shooter.transform.Find("RocketSpawn");
@@ -140,6 +141,7 @@ namespace Tests
 
             Assert.True(tank.Fire(crates[1].transform.position + new Vector3(0, 0, -3), true, Vector3.up));
             Assert.Equal(1, Count("Explosion"));
+            Assert.Equal(99, tank.LoadedAmmo);
             Assert.Equal("18", Program.Health(crates[1].gameObject));
             Assert.Equal("30", Program.Health(crates[0].gameObject));
         }
@@ -187,6 +189,12 @@ namespace Tests
             Assert.Equal(sounds + 3, AudioSource.Played.Count(n => n == "Explosion"));
             Run(1f);
             Assert.Equal(0, Count("Explosion"));
+
+            var car = Spawn("Car", center + new Vector3(20, 0, 0));
+            Explosion.Explode(prefab, car.transform.position, 3, 20, 4, mask);
+            Assert.Equal("80", Program.Health(car));
+            Explosion.Explode(prefab, crates[0].transform.position + new Vector3(0, 0, -1.4f), 1.2f, 20, 4, mask);
+            Assert.Equal("27", Program.Health(crates[0].gameObject));
         }
 
         /// <summary>The Game scene after the first mission, so no mission offer stops time.</summary>

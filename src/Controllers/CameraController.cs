@@ -21,9 +21,9 @@ namespace Controllers
         void LateUpdate()
         {
             Vector3 playerForward = player.forward;
-            // Follows the player with lerp, using the fixed timestep in LateUpdate, so the
-            // smoothing does not depend on frame rate.
-            transform.position = Vector3.Lerp(transform.position, player.position, Time.fixedDeltaTime * lerpMovementFactor);
+            // Follows the player with lerp over the frame's time, so the smoothing does not depend
+            // on frame rate.
+            transform.position = Vector3.Lerp(transform.position, player.position, Time.deltaTime * lerpMovementFactor);
             // Rotation snaps to the player heading with no smoothing; the rotation factor is not
             // read.
             transform.rotation = Quaternion.LookRotation(playerForward);

@@ -358,6 +358,11 @@ namespace Controllers
         {
             // Player control and AI are exclusive; activating always turns AI off.
             isAiControling = false;
+            // The AI's engine sound ends with the AI.
+            if (engineSoundSource != null)
+            {
+                GameObject.Destroy(engineSoundSource);
+            }
             rcc.enabled = activate;
             isPlayerControlling = activate;
 

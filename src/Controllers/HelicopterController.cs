@@ -135,7 +135,7 @@ namespace Controllers
             }
 
             var muzzleRay = new Ray(muzzle.position, hitPoint - muzzle.position);
-            if (Physics.Raycast(ray, out r, attackDistance, ~LayerMask.GetMask("Triggers", "TrafficTriggers", "PlayerCarTrigger", "Ignore Raycast")))
+            if (Physics.Raycast(muzzleRay, out r, attackDistance, ~LayerMask.GetMask("Triggers", "TrafficTriggers", "PlayerCarTrigger", "Ignore Raycast")))
             {
                 hitInfo = true;
                 hitPoint = r.point;

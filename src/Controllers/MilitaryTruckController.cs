@@ -183,13 +183,18 @@ namespace Controllers
         }
 
         /// <summary>
-        /// Unsubscribes so surviving soldiers do not call back into a destroyed truck.
+        /// Unsubscribes so surviving soldiers do not call back into a destroyed truck; soldiers
+        /// never let out go with the truck.
         /// </summary>
         private void OnDestroy()
         {
             foreach (var soldier in soldiers)
             {
                 soldier.RemoveListenerDestroyed(OnSoldierDestroyed);
+                if (soldier != null && !soldier.gameObject.activeSelf)
+                {
+                    Destroy(soldier.gameObject);
+                }
             }
         }
 

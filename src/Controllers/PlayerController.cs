@@ -479,7 +479,7 @@ namespace Controllers
 
             if (speed < -0.05f || speed > 0.05f || sideSpeed < -0.05f || sideSpeed > 0.05f)
             {
-                if (state.CurrentState == State.Walking && !stepSource.isPlaying)
+                if (state.CurrentState == State.Walking && !stepSource.isPlaying && Time.timeScale >= 0.05f)
                     stepSource.Play();
             }
             else
@@ -762,7 +762,7 @@ namespace Controllers
             wallCameraTransform.gameObject.SetActive(false);
             rigid.isKinematic = false;
             rigid.constraints = RigidbodyConstraints.None;
-            rigid.AddRelativeForce(transform.forward*500, ForceMode.Impulse);
+            rigid.AddForce(transform.forward*500, ForceMode.Impulse);
             // In car or mid-transform, the death camera starts above the body instead of at the
             // walking camera.
             deathCamera.transform.position = CurrentState != State.Walking ? transform.position + Vector3.up : cameraTransform.position;

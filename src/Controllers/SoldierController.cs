@@ -112,7 +112,7 @@ namespace Controllers
             else
             {
                 animator.SetBool("Attacking", false);
-                if (nav.remainingDistance <= nav.stoppingDistance)
+                if (!nav.pathPending && nav.remainingDistance <= nav.stoppingDistance)
                 {
                     IsOutside = false;
                     gameObject.SetActive(false);
@@ -133,13 +133,15 @@ namespace Controllers
         /// </summary>
         public virtual void Hit(int damage, Vector3 impulse, bool isPlayerDamager)
         {
+            // The agent is turned off first, so the body is no longer kinematic when the impulse
+            // is added.
+            if (!IsDead)
+                Activate(false);
             rigid.velocity += impulse;
             if (IsDead)
                 return;
 
             health -= damage;
-
-            Activate(false);
 
             isAnimating = true;
             if (IsDead)

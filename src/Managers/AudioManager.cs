@@ -24,16 +24,16 @@ namespace Managers
         {
             get
             {
-                // Init runs only for an instance created here; one placed in the scene and found
-                // by FindObjectOfType never gets its sources set up.
+                // Init runs for an instance created here and for one placed in the scene and found
+                // by FindObjectOfType.
                 if (instance == null)
                 {
                     instance = FindObjectOfType<AudioManager>();
                     if (instance == null)
                     {
                         instance = new GameObject("AudioManager").AddComponent<AudioManager>();
-                        instance.Init();
                     }
+                    instance.Init();
                 }
                 return instance;
             }

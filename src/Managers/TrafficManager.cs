@@ -26,10 +26,9 @@ namespace Managers
 		[SerializeField] private int maxHumans = 20;
 		
 		/// <summary>
-		/// Min and max are equal by default, so cars spawn only at points near exactly 200 units
-		/// away unless these are changed in the inspector.
+		/// Cars spawn at points between these distances from the player.
 		/// </summary>
-		[SerializeField] private float spawnDistanceMin = 200f;
+		[SerializeField] private float spawnDistanceMin = 100f;
 		[SerializeField] private float spawnDistanceMax = 200f;
 		
 		[SerializeField] private float spawnHumanDistanceMin = 100f;

@@ -67,7 +67,6 @@ public class WantedLevelManager : MonoBehaviour {
     //------------СПАВНЕР------------
     private void UpdateSpawner()
     {
-        spawnedEnemies.Clear();
         // spawnLists needs an entry for every level from 0 to maxWantedLevel, which is 10 entries.
         maxEnemiesInTime = spawnLists[curWantedLevel].GetMaxEnemiesInTime();
         spawnSpeed = spawnLists[curWantedLevel].GetSpawnSpeed();

@@ -53,6 +53,8 @@ namespace Weapons
             // Ignores triggers touched while still mounted, before Launch.
             if (!launched) return;
 
+            // Explodes once, even when several triggers are entered in the same step.
+            launched = false;
             UnityEngine.Object.Destroy(gameObject);
             // The mask excludes trigger and ignore-raycast layers so the blast damages only solid
             // bodies.

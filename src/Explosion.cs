@@ -11,7 +11,7 @@ public static class Explosion
     {
         Object.Instantiate(explodePrefab, position, Quaternion.identity);
 
-        var overlaps = Physics.OverlapSphere(position, radius, (int) layerMask);
+        var overlaps = Physics.OverlapSphere(position, radius, layerMask);
         var sqrRad = radius * radius;
         var hitables = new List<IHitable>();
         foreach (var collider in overlaps)

@@ -26,23 +26,22 @@ public class PlayerCar : MonoBehaviour, IHitable
             return;
         }
 
-                IHitable other_hitable = other.attachedRigidbody == null ? other.GetComponent<IHitable>() : other.attachedRigidbody.GetComponent<IHitable>();
-        if (other_hitable != null)
+        IHitable otherHitable = other.attachedRigidbody == null ? other.GetComponent<IHitable>() : other.attachedRigidbody.GetComponent<IHitable>();
+        if (otherHitable != null)
         {
-                       Vector3 velocity = rigid.velocity;
-            if (velocity.sqrMagnitude > 4)
+            if (rigid.velocity.sqrMagnitude > 4)
             {
-                              // Vehicles are pushed with a unit direction, while other targets get
-                              // the full velocity as their impulse.
-                              other_hitable.Hit(Controllers.PlayerController.instance.kickDamage, other.attachedRigidbody == null || !other.attachedRigidbody.CompareTag("Vehicle") ? rigid.velocity : rigid.velocity.normalized, true);
+                // Vehicles are pushed with a unit direction, while other targets get the full
+                // velocity as their impulse.
+                otherHitable.Hit(Controllers.PlayerController.instance.kickDamage, other.attachedRigidbody == null || !other.attachedRigidbody.CompareTag("Vehicle") ? rigid.velocity : rigid.velocity.normalized, true);
             }
         }
     }
 
-        /// <summary>
-        /// Damage to the car goes to the player and never counts as dealt by the player.
-        /// </summary>
-        public void Hit(int damage, Vector3 impulse, bool isPlayerDamager)
+    /// <summary>
+    /// Damage to the car goes to the player and never counts as dealt by the player.
+    /// </summary>
+    public void Hit(int damage, Vector3 impulse, bool isPlayerDamager)
     {
         Controllers.PlayerController.instance.Hit(damage, impulse, false);
     }

@@ -33,8 +33,7 @@ public class RateAs : MonoBehaviour {
 	
 	string GetEmail()
 	{
-		string companyName = string.Empty;
-		companyName = Application.companyName; 
+		string companyName = Application.companyName;
 		// Lower-cased with spaces removed, so the match ignores case and spacing in the company
 		// name.
 		companyName = companyName.ToLower ().Replace (" ", string.Empty);

@@ -195,8 +195,7 @@ public class Tank : CarController
             }
         }
 
-        var speed = rigid.velocity;
-        if (speed.magnitude < 2)
+        if (rigid.velocity.magnitude < 2)
             return;
         var hitable = other.attachedRigidbody != null
             ? other.attachedRigidbody.GetComponent<IHitable>()

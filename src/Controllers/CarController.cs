@@ -123,8 +123,7 @@ namespace Controllers
 
             // AI driving needs a current waypoint; a null one, for example after a dead end,
             // throws here.
-            Vector3 p = currentWaypoint.transform.position;
-            Vector3 localTarget = p - transform.position;
+            Vector3 localTarget = currentWaypoint.transform.position - transform.position;
 
             // Steering is the angle to the target capped at maxSteerAngle, with its sign taken
             // from the side the target is on.
@@ -312,10 +311,8 @@ namespace Controllers
 
             }
 
-            Vector3 velocity = rigid.velocity;
-
             // Below 2 m/s a contact causes no hit.
-            if (velocity.magnitude < 2f)
+            if (rigid.velocity.magnitude < 2f)
             {
                 return;
             }

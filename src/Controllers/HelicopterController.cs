@@ -239,10 +239,9 @@ namespace Controllers
             {
                 InvokeDestroyedEvent();
 
-                Rigidbody rig = GetComponent<Rigidbody>();
                 // The body is made non-kinematic and the agent disabled so physics takes over the
                 // fall.
-                rig.isKinematic = false;
+                rigid.isKinematic = false;
                 nav.enabled = false;
 
                 StartCoroutine(DestroyCoroutine());

@@ -612,7 +612,6 @@ namespace Controllers
         /// </summary>
         public void OnAnimationShoot()
         {
-            bool isHit = false;
             Ray ray;
             if (!UiManager.Instance.CrosshairRay(out ray))
             {
@@ -624,7 +623,7 @@ namespace Controllers
             if (Physics.Raycast(ray, out hit, weapon.Range, shootLayerMask))
             {
                 normal = hit.normal;
-                isHit = !weapon.Fire(hit.point, true, normal);
+                bool fired = weapon.Fire(hit.point, true, normal);
                 global::IHitable hitComp;
 
                 if (hit.collider.attachedRigidbody != null)
@@ -632,11 +631,11 @@ namespace Controllers
                 else
                     hitComp = hit.collider.GetComponent<global::IHitable>();
 
-                if (hitComp != null && !isHit)
+                if (hitComp != null && fired)
                     hitComp.Hit(shootDamage, Camera.main.transform.forward * 10f, true);
             }
             else
-                isHit = !weapon.Fire(ray.GetPoint(weapon.Range), false, normal);
+                weapon.Fire(ray.GetPoint(weapon.Range), false, normal);
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace Controllers
         public void Follow()
         {
             if (nav == null)
-                nav = nav = GetComponent<NavMeshAgent>();
+                nav = GetComponent<NavMeshAgent>();
             nav.stoppingDistance = weapon.Range - 10;
             isFollow = true;
             IsOutside = true;

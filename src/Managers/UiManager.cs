@@ -197,9 +197,9 @@ public class UiManager : MonoBehaviour {
         if (playerController == null) playerController = FindObjectOfType<PlayerController>();
 
         moneyText.text = GameManager.Money.ToString();
-        fillHealth.fillAmount = (float)playerController.Health / (float)playerController.HealthMax;
-        fillEnergy.fillAmount = (float)playerController.Energy / (float)playerController.EnergyMax;
-        fillShield.fillAmount = (float)playerController.Shield / (float)playerController.ShieldMax;
+        fillHealth.fillAmount = playerController.Health / playerController.HealthMax;
+        fillEnergy.fillAmount = playerController.Energy / playerController.EnergyMax;
+        fillShield.fillAmount = playerController.Shield / playerController.ShieldMax;
     }
 
     public void MoneyChangeAnim()

@@ -111,7 +111,7 @@ public class WantedLevelManager : MonoBehaviour {
 
 
 
-        GameObject go = (GameObject)Instantiate (spawnLists[curWantedLevel].GetNextEnemie(), hit.position, Quaternion.identity);
+        GameObject go = Instantiate (spawnLists[curWantedLevel].GetNextEnemie(), hit.position, Quaternion.identity);
         // Spawned prefabs must have an ITargetable, or registering the destroy listener throws.
         ITargetable ht = go.GetComponent<ITargetable> ();
         ht.AddListenerDestroyed(OnEnemyDestroyed);

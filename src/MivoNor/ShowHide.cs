@@ -17,7 +17,7 @@ namespace MivoNor{
 			foreach ( GameObject m in menu ) {
 				// Null entries in the menu list are skipped, and a menu counts as open by its own
 				// active flag.
-				if ( m != null && m.activeSelf == true ) {
+				if ( m != null && m.activeSelf ) {
 					b = true;
 				}
 			}

@@ -39,7 +39,7 @@ namespace Weapons
 			{
 				// The rocket is parented and zeroed locally so it moves with the launcher until it
 				// is fired.
-				GameObject tmp = GameObject.Instantiate(rocketPrefab, rocketSpawnpoint.position, rocketSpawnpoint.rotation) as GameObject;
+				GameObject tmp = GameObject.Instantiate(rocketPrefab, rocketSpawnpoint.position, rocketSpawnpoint.rotation);
 				tmp.transform.parent = rocketSpawnpoint;
 				tmp.transform.localPosition = Vector3.zero;
 				tmp.transform.localRotation = Quaternion.identity;

@@ -49,12 +49,12 @@ public class CarEnemy : Controllers.CarController
         }
 
         Vector3 toNext = path.corners[curPoint] - transform.position;
-        float angel = Mathf.Min(Vector3.Angle(transform.forward, toNext), maxSteerAngle);
+        float angle = Mathf.Min(Vector3.Angle(transform.forward, toNext), maxSteerAngle);
         if (Vector3.Dot(transform.right, toNext) < 0)
-            angel *= -1f;
+            angle *= -1f;
 
         //поворачиваем блок
-        Steer(angel);
+        Steer(angle);
 
         // Speeds are compared squared to avoid a square root; a limit of 10 gives 100, so the car
         // speeds up below 80 and brakes above 120.
@@ -63,10 +63,10 @@ public class CarEnemy : Controllers.CarController
         float curSpeed = rigid.velocity.sqrMagnitude;
         // Steering beyond 15 degrees switches to the turn speed limit, which the zone limits can
         // only lower further.
-        if (Mathf.Abs(angel) > 15f) scarySpeed = inMaxTurnSpeed * inMaxTurnSpeed;
-        if (!ignoreBreakZone)
+        if (Mathf.Abs(angle) > 15f) scarySpeed = inMaxTurnSpeed * inMaxTurnSpeed;
+        if (!ignoreBrakeZone)
         {
-            if (isBrakeZone > 0) scarySpeed = Mathf.Min(scarySpeed, maxBrakeZoneSpeed * maxBrakeZoneSpeed);
+            if (brakeZoneCount > 0) scarySpeed = Mathf.Min(scarySpeed, maxBrakeZoneSpeed * maxBrakeZoneSpeed);
             if (isDangerZone) scarySpeed = Mathf.Min(scarySpeed, maxInDangerSpeed * maxInDangerSpeed);
             if (isStopZone) scarySpeed = 0f;
         }
@@ -101,7 +101,7 @@ public class CarEnemy : Controllers.CarController
 
             if (other.CompareTag("BrakeZone"))
             {
-                ++isBrakeZone;
+                ++brakeZoneCount;
             }
         }
 

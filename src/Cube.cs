@@ -4,22 +4,22 @@ using Managers;
 
 public class Cube : MonoBehaviour
 {
-    [SerializeField]private type myType;
+    [SerializeField]private CubeType myType;
     private void OnTriggerEnter(Collider other)
     {
         if (other.CompareTag("Player"))
         {
             switch (myType)
             {
-                case type.hp:
+                case CubeType.hp:
                     PlayerController.instance.AddHP(25);
                     AudioManager.PlaySound("hpCube");
                     break;
-                case type.shield:
+                case CubeType.shield:
                     PlayerController.instance.AddShield(50);
                     AudioManager.PlaySound("shieldCube");
                     break;
-                case type.energy:
+                case CubeType.energy:
                     PlayerController.instance.AddEnergy(50);
                     AudioManager.PlaySound("energyCube");
                     break;
@@ -29,5 +29,5 @@ public class Cube : MonoBehaviour
         }
     }
 
-    private enum type { hp,shield,energy}
+    private enum CubeType { hp,shield,energy}
 }

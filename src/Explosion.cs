@@ -40,9 +40,9 @@ public static class Explosion
                 hitables.Add(h);
                 // Uses the hitable's pivot; a pivot outside the radius gets a factor of 0.
                 var dirToTarget = (h as MonoBehaviour).transform.position - position;
-                var distance = Mathf.Max(0f, 1f - dirToTarget.sqrMagnitude / sqrRad);
+                var factor = Mathf.Max(0f, 1f - dirToTarget.sqrMagnitude / sqrRad);
                 // Every explosion hit counts as dealt by the player.
-                h.Hit((int)(maxDamage * distance), dirToTarget.normalized * distance * maxImpulse,true);
+                h.Hit((int)(maxDamage * factor), dirToTarget.normalized * factor * maxImpulse,true);
             }
         }
 

@@ -6,26 +6,26 @@ using UnityEngine;
 public class Resizer : MonoBehaviour {
 	
 	public GameObject[] btn;
-	UnityEngine.Vector3[] vbtn;
-	float cw;
-	float ch;
-	float ck;
+	UnityEngine.Vector3[] buttonPositions;
+	float screenWidth;
+	float screenHeight;
+	float screenAspect;
 	public float w = 4;
 	public float h = 3;
-	float k = 1;
+	float referenceAspect = 1;
 
 
 	public void ResizeGUI(){
-		k = w /h;
-		cw = Screen.width;
-		ch = Screen.height;
-		ck = cw / ch;
+		referenceAspect = w /h;
+		screenWidth = Screen.width;
+		screenHeight = Screen.height;
+		screenAspect = screenWidth / screenHeight;
 		for(int i = 0; i < btn.Length; i++)
 		{
 		
 			// On a 16:9 screen with a 4:3 reference, x is multiplied by 1.778 / 1.333 = 1.333; y
 			// and z keep their stored values.
-			btn [i].transform.position = new UnityEngine.Vector3 (vbtn [i].x * ck / k, vbtn [i].y, vbtn [i].z);
+			btn [i].transform.position = new UnityEngine.Vector3 (buttonPositions [i].x * screenAspect / referenceAspect, buttonPositions [i].y, buttonPositions [i].z);
 	
 		}
 
@@ -33,11 +33,11 @@ public class Resizer : MonoBehaviour {
 	public void Awake () {
 		// Stores the positions from the scene before any scaling, so repeated resizes always start
 		// from them and never compound.
-		vbtn = new UnityEngine.Vector3 [btn.Length];	
+		buttonPositions = new UnityEngine.Vector3 [btn.Length];	
 		for(int i = 0; i < btn.Length; i++)
 		{
 			
-			vbtn [i] = btn [i].transform.position;
+			buttonPositions [i] = btn [i].transform.position;
 		}
 		ResizeGUI ();
 	}

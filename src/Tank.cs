@@ -108,9 +108,9 @@ public class Tank : CarController
                 {
                     maxSpeedModifed = inMaxTurnSpeed * inMaxTurnSpeed;
                 }
-                if (!ignoreBreakZone)
+                if (!ignoreBrakeZone)
                 {
-                    if (isBrakeZone > 0)
+                    if (brakeZoneCount > 0)
                     {
                         maxSpeedModifed = Mathf.Min(maxSpeedModifed, maxBrakeZoneSpeed * maxBrakeZoneSpeed);
                     }
@@ -191,7 +191,7 @@ public class Tank : CarController
 
             if (other.CompareTag("BrakeZone"))
             {
-                isBrakeZone += 1;
+                brakeZoneCount += 1;
             }
         }
 

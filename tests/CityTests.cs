@@ -92,7 +92,7 @@ namespace Tests
             float before = 0f, atWaypoint = 0f;
             for (float t = 0; t < 8f && Get<Waypoint>(car, "currentWaypoint") == next; t += Program.FrameTime)
             {
-                before = Get<int>(car, "isBrakeZone") == 0 ? Mathf.Max(before, Speed(car)) : before;
+                before = Get<int>(car, "brakeZoneCount") == 0 ? Mathf.Max(before, Speed(car)) : before;
                 atWaypoint = Speed(car);
                 Engine.Step(Program.FrameTime);
             }

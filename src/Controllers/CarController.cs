@@ -28,10 +28,10 @@ namespace Controllers
         /// Counts the brake-zone triggers currently overlapped, so zones that overlap each other
         /// nest correctly.
         /// </summary>
-        protected int isBrakeZone;
+        protected int brakeZoneCount;
         protected bool isDangerZone;
         protected bool isStopZone;
-        protected bool ignoreBreakZone;
+        protected bool ignoreBrakeZone;
         protected float nextRaycastTime;
         [SerializeField]
         protected GameObject explodePrefab;
@@ -148,9 +148,9 @@ namespace Controllers
             }
 
             // A scared car ignores brake, danger and stop zones and drives at full speed.
-            if (!ignoreBreakZone)
+            if (!ignoreBrakeZone)
             {
-                if (isBrakeZone > 0)
+                if (brakeZoneCount > 0)
                 {
                     maxS = Mathf.Min(maxS, maxBrakeZoneSpeed * maxBrakeZoneSpeed);
                 }
@@ -188,7 +188,7 @@ namespace Controllers
 
         public void Scare()
         {
-            ignoreBreakZone = true;
+            ignoreBrakeZone = true;
         }
 
         void Update()
@@ -306,7 +306,7 @@ namespace Controllers
 
                 if (other.CompareTag("BrakeZone"))
                 {
-                    isBrakeZone++;
+                    brakeZoneCount++;
                 }
 
             }
@@ -338,9 +338,9 @@ namespace Controllers
                 {
                     // Clamped at zero so an exit with no matching enter cannot make the count
                     // negative.
-                    if ((--isBrakeZone) < 0)
+                    if ((--brakeZoneCount) < 0)
                     {
-                        isBrakeZone = 0;
+                        brakeZoneCount = 0;
                     }
                 }
             }

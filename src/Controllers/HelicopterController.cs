@@ -122,14 +122,14 @@ namespace Controllers
             var muzzle = muzzleTransforms[Random.Range(0, muzzleTransforms.Length)];
             var ray = new Ray(modelTransform.position, modelTransform.forward);
 
-            var hitInfo = false;
+            var isHit = false;
             // With no hit the effects still run toward a point at full attack range.
             var hitPoint = ray.GetPoint(attackDistance);
             var hitNormal = -ray.direction;
             RaycastHit r;
             if (Physics.Raycast(ray, out r, attackDistance, ~LayerMask.GetMask("Triggers", "TrafficTriggers", "PlayerCarTrigger", "Ignore Raycast")))
             {
-                hitInfo = true;
+                isHit = true;
                 hitPoint = r.point;
                 hitNormal = r.normal;
             }
@@ -137,7 +137,7 @@ namespace Controllers
             var muzzleRay = new Ray(muzzle.position, hitPoint - muzzle.position);
             if (Physics.Raycast(muzzleRay, out r, attackDistance, ~LayerMask.GetMask("Triggers", "TrafficTriggers", "PlayerCarTrigger", "Ignore Raycast")))
             {
-                hitInfo = true;
+                isHit = true;
                 hitPoint = r.point;
                 hitNormal = r.normal;
             }
@@ -152,7 +152,7 @@ namespace Controllers
             Destroy(Instantiate(tracePrefab, muzzle.position + (hitPoint - muzzle.position).normalized * 5f, muzzleRot), attackDistance/300f);
 
 
-            if (hitInfo)
+            if (isHit)
             {
                 Destroy(Instantiate(bulletHitPrefab, hitPoint, Quaternion.LookRotation(hitNormal)), 5f);
                 AudioManager.PlaySound(bulletImpactClipNames[Random.Range(0, bulletImpactClipNames.Length)], hitPoint, 1f);

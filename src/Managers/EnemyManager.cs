@@ -82,10 +82,10 @@ namespace Managers
             var go = Instantiate(truckPrefab, hit.position,
                 Quaternion.LookRotation(
                     Vector3.ProjectOnPlane(playerTransform.position - hit.position, Vector3.up)));
-            var hel = go.GetComponent<MilitaryTruckController>();
+            var truck = go.GetComponent<MilitaryTruckController>();
             // Lets TrucksCount drop when the truck is destroyed.
-            hel.AddListenerDestroyed(OnTruckDestroyed);
-            trucks.Add(hel);
+            truck.AddListenerDestroyed(OnTruckDestroyed);
+            trucks.Add(truck);
         }
 
         private void OnHelicopterDestroyed(ITargetable helicopter)

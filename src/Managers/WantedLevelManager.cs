@@ -113,9 +113,9 @@ public class WantedLevelManager : MonoBehaviour {
 
         GameObject go = Instantiate (spawnLists[curWantedLevel].GetNextEnemie(), hit.position, Quaternion.identity);
         // Spawned prefabs must have an ITargetable, or registering the destroy listener throws.
-        ITargetable ht = go.GetComponent<ITargetable> ();
-        ht.AddListenerDestroyed(OnEnemyDestroyed);
-        spawnedEnemies.Add(ht);
+        ITargetable enemy = go.GetComponent<ITargetable> ();
+        enemy.AddListenerDestroyed(OnEnemyDestroyed);
+        spawnedEnemies.Add(enemy);
     }
 
     private void OnEnemyDestroyed(ITargetable enemie)

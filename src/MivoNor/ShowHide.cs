@@ -10,20 +10,20 @@ namespace MivoNor{
 		public GameObject[] menu;
 		public GameObject[] btns;
 		public GameObject privacyButton;
-		bool b;
+		bool isAnyMenuOpen;
 
 		void Update () {
-			b = false;
+			isAnyMenuOpen = false;
 			foreach ( GameObject m in menu ) {
 				// Null entries in the menu list are skipped, and a menu counts as open by its own
 				// active flag.
 				if ( m != null && m.activeSelf ) {
-					b = true;
+					isAnyMenuOpen = true;
 				}
 			}
-			privacyButton.SetActive (b);
+			privacyButton.SetActive (isAnyMenuOpen);
 			foreach ( GameObject m in btns ) {
-				m.SetActive (b);
+				m.SetActive (isAnyMenuOpen);
 			}
 
 		}

@@ -39,11 +39,11 @@ namespace Weapons
 			{
 				// The rocket is parented and zeroed locally so it moves with the launcher until it
 				// is fired.
-				GameObject tmp = GameObject.Instantiate(rocketPrefab, rocketSpawnpoint.position, rocketSpawnpoint.rotation);
-				tmp.transform.parent = rocketSpawnpoint;
-				tmp.transform.localPosition = Vector3.zero;
-				tmp.transform.localRotation = Quaternion.identity;
-				rocket = tmp.GetComponent<Rocket>();
+				GameObject rocketObject = GameObject.Instantiate(rocketPrefab, rocketSpawnpoint.position, rocketSpawnpoint.rotation);
+				rocketObject.transform.parent = rocketSpawnpoint;
+				rocketObject.transform.localPosition = Vector3.zero;
+				rocketObject.transform.localRotation = Quaternion.identity;
+				rocket = rocketObject.GetComponent<Rocket>();
 			}
 		}
 

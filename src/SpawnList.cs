@@ -7,18 +7,18 @@ using UnityEngine;
 public class SpawnList : MonoBehaviour {
 
     [System.Serializable]
-    struct enemyList { //несколько вариаций префабов дл€ одного уровн€
+    struct enemyList { //несколько вариаций префабов для одного уровня
         public GameObject[] prefabs;
     }
     [SerializeField]
     enemyList[] enemies;
 
     [SerializeField]
-    int maxEnemiesInTime = 3; //количество жив€щих врагов одновременно
+    int maxEnemiesInTime = 3; //количество живящих врагов одновременно
     [SerializeField]
-    float spawnSpeed = 5f; //врем€ между спавном врагов
+    float spawnSpeed = 5f; //время между спавном врагов
 
-    int counter = -1; //счетчик дл€ отслеживани€ заспавненых врагов
+    int counter = -1; //счетчик для отслеживания заспавненых врагов
 
     public GameObject GetNextEnemie() //метод возвращает префаб очередного врага
     {
